@@ -1,0 +1,22 @@
+using SDM.Plugin.SDK.IndustryPack;
+using SDM.Plugin.SDK.Registration;
+
+namespace Plugin.Platform.IndustryPack.Definitions;
+
+[Singleton]
+[Singleton<IIndustryPackDef>]
+public sealed class SemiconductorPackDef : IIndustryPackDef
+{
+    /// <summary>
+    /// Order 10 places this pack between General (0) and 3C (15).
+    /// </summary>
+    public string PackId => "Semiconductor";
+
+    public string NameKey => "IndustryPack.Semiconductor";
+
+    public string DescriptionKey => "IndustryPack.SemiconductorDesc";
+
+    public string Icon => "Chip";
+
+    public int Order => 10;
+}
