@@ -1,9 +1,9 @@
 using System.Collections.Generic;
-using SDM.Core.Cfg;
-using SDM.Core.Cfg.Options;
-using SDM.Plugin.SDK.CfgCenter;
-using SDM.Plugin.SDK.IndustryPack;
-using SDM.Plugin.SDK.Registration;
+using BRAVANIA.Core.Cfg;
+using BRAVANIA.Core.Cfg.Options;
+using BRAVANIA.Plugin.SDK.CfgCenter;
+using BRAVANIA.Plugin.SDK.IndustryPack;
+using BRAVANIA.Plugin.SDK.Registration;
 
 namespace Plugin.Platform.IndustryPack.CfgCenter;
 

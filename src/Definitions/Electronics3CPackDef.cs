@@ -1,5 +1,5 @@
-using SDM.Plugin.SDK.IndustryPack;
-using SDM.Plugin.SDK.Registration;
+using BRAVANIA.Plugin.SDK.IndustryPack;
+using BRAVANIA.Plugin.SDK.Registration;
 
 namespace Plugin.Platform.IndustryPack.Definitions;
 

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SDM.Core.Cfg;
-using SDM.Machine.Configuration;
-using SDM.Plugin.SDK;
-using SDM.Plugin.SDK.IndustryPack;
-using SDM.Plugin.SDK.Registration;
+using BRAVANIA.Core.Cfg;
+using BRAVANIA.Machine.Configuration;
+using BRAVANIA.Plugin.SDK;
+using BRAVANIA.Plugin.SDK.IndustryPack;
+using BRAVANIA.Plugin.SDK.Registration;
 
 namespace Plugin.Platform.IndustryPack.Services;
 
@@ -175,8 +175,8 @@ public sealed class IndustryPackCfgService
         // LoadMachineDeclaration.
         MachineDefinitionEdit edit = _edit
             ?? throw new InvalidOperationException("请先加载行业配置。");
-        SDM.Core.Cfg.Options.PluginEnablementOptions pluginOptions =
-            edit.Definition.GetSection<SDM.Core.Cfg.Options.PluginEnablementOptions>("Plugins");
+        BRAVANIA.Core.Cfg.Options.PluginEnablementOptions pluginOptions =
+            edit.Definition.GetSection<BRAVANIA.Core.Cfg.Options.PluginEnablementOptions>("Plugins");
 
         foreach (string pluginId in GetManagedPluginIds(_pluginCatalog))
         {
@@ -220,7 +220,7 @@ public sealed class IndustryPackCfgService
     /// cycles and duplicate ids from looping. Dependencies are enabled even if they are not managed
     /// plugins.
     /// </summary>
-    private void EnablePluginAndManagedDependencies(string pluginId, SDM.Core.Cfg.Options.PluginEnablementOptions pluginOptions)
+    private void EnablePluginAndManagedDependencies(string pluginId, BRAVANIA.Core.Cfg.Options.PluginEnablementOptions pluginOptions)
     {
         Queue<string> pending = new Queue<string>();
         HashSet<string> visited = new HashSet<string>(StringComparer.OrdinalIgnoreCase);

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Prism.Events;
-using SDM.Core.Abstractions;
-using SDM.Core.Cfg;
-using SDM.Machine.Configuration;
-using SDM.Plugin.SDK.IndustryPack;
+using BRAVANIA.Core.Abstractions;
+using BRAVANIA.Core.Cfg;
+using BRAVANIA.Machine.Configuration;
+using BRAVANIA.Plugin.SDK.IndustryPack;
 
 namespace Plugin.Platform.IndustryPack.Services;
 
