@@ -45,12 +45,14 @@ public class IndustryPackModule : IModule
         services.AddSingleton<Electronics3CPackDef>();
         // Each pack definition is registered as its concrete singleton and again under
         // IIndustryPackDef. The IEnumerable<IIndustryPackDef> resolved below therefore sees all
-        // three packs, in this registration order.
+        // four packs, in this registration order.
         services.AddSingletonAlias<IIndustryPackDef, Electronics3CPackDef>();
         services.AddSingleton<GeneralPackDef>();
         services.AddSingletonAlias<IIndustryPackDef, GeneralPackDef>();
         services.AddSingleton<SemiconductorPackDef>();
         services.AddSingletonAlias<IIndustryPackDef, SemiconductorPackDef>();
+        services.AddSingleton<PlasmaPackDef>();
+        services.AddSingletonAlias<IIndustryPackDef, PlasmaPackDef>();
         // 服务层
         services.AddSingleton<IndustryPackCfgService>();
         ConfigureManual(services);
