@@ -1,14 +1,11 @@
 using BRAVANIA.Core.Abstractions;
-using BRAVANIA.Core.Cfg;
-using BRAVANIA.Machine.Configuration;
-using BRAVANIA.Plugin.SDK;
-using Microsoft.Extensions.DependencyInjection;
+using Plugin.Platform.IndustryPack.Example;
 using Prism.Events;
 using Prism.Ioc;
 
 namespace Plugin.Platform.IndustryPack.Tests;
 
-/// <summary>Loads the module over a temporary folder the way the platform does.</summary>
+/// <summary>Loads the module over a temporary folder the way the platform (and the example) does.</summary>
 internal sealed class ModuleHost : ILogService, IDisposable
 {
     private const string PluginList = """
@@ -27,7 +24,7 @@ internal sealed class ModuleHost : ILogService, IDisposable
         ]
         """;
 
-    private readonly ServiceCollectionContainerExtension _container = new();
+    private IContainerExtension _container = null!;
 
     public ModuleHost() => Write("Plugins.json", PluginList);
 
@@ -47,19 +44,7 @@ internal sealed class ModuleHost : ILogService, IDisposable
 
     public ModuleHost Start()
     {
-        var machine = new MachineDocumentFile(Path.Combine(Folder, "Machine.json"));
-        var catalog = new JsonPluginCatalog(Path.Combine(Folder, "Plugins.json"));
-        _container.Populate(new ServiceCollection()
-            .AddSingleton<ICfgFile>(new JsonCfgFile(Folder))
-            .AddSingleton<IMachineDocument>(machine)
-            .AddSingleton<IActiveMachineDefinition>(machine)
-            .AddSingleton<IPluginCatalog>(catalog)
-            .AddSingleton<IPluginDependencyGraph>(catalog)
-            .AddSingleton<IEventAggregator>(Events)
-            .AddSingleton<ILogService>(this));
-        var module = new IndustryPackModule();
-        module.RegisterTypes(_container);
-        module.OnInitialized(_container);
+        _container = ExampleHost.Start(Folder, this, Events);
         return this;
     }
 
