@@ -1,4 +1,8 @@
 using BRAVANIA.Core.Abstractions;
+using BRAVANIA.Core.Cfg;
+using BRAVANIA.Core.Cfg.Options;
+using BRAVANIA.Machine.Configuration;
+using BRAVANIA.Plugin.SDK.IndustryPack;
 using Plugin.Platform.IndustryPack.Example;
 using Prism.Events;
 using Prism.Ioc;
@@ -11,7 +15,7 @@ internal sealed class ModuleHost : ILogService, IDisposable
     private const string PluginList = """
         [
           { "Metadata": { "Id": "Plugin.Recipe.Beta", "LoadOrder": 5 }, "Dependencies": [ "Plugin.Shared.RecipeCore" ] },
-          { "Metadata": { "Id": "Plugin.Shared.RecipeCore" }, "Dependencies": [ "Plugin.Recipe.Beta" ] },
+          { "Metadata": { "Id": "Plugin.Shared.RecipeCore" }, "Dependencies": [ "Plugin.Recipe.Beta", "Plugin.Industry.EqpSemi" ] },
           { "Metadata": { "Id": "Plugin.Recipe.alpha", "LoadOrder": 5 } },
           { "Metadata": { "Id": "Plugin.Process.VacPlasma", "LoadOrder": 1 } },
           { "Metadata": { "Id": "Plugin.Recipe.VacPlasma" } },
@@ -26,7 +30,11 @@ internal sealed class ModuleHost : ILogService, IDisposable
 
     private IContainerExtension _container = null!;
 
-    public ModuleHost() => Write("Plugins.json", PluginList);
+    public ModuleHost()
+    {
+        Write("Plugins.json", PluginList);
+        Write("Machine.json", """{ "Plugins": { "EnabledById": { "Plugin.Other": true } } }""");
+    }
 
     public string Folder { get; } = Directory.CreateTempSubdirectory().FullName;
 
@@ -41,6 +49,11 @@ internal sealed class ModuleHost : ILogService, IDisposable
     }
 
     public string Read(string fileName) => File.ReadAllText(Path.Combine(Folder, fileName));
+
+    public IndustryPackOptions Saved() => new JsonCfgFile(Folder).Load<IndustryPackOptions>("IndustryPack.json");
+
+    public Dictionary<string, bool> MachinePlugins() => new MachineDocumentFile(Path.Combine(Folder, "Machine.json"))
+        .Capture().GetSection<PluginEnablementOptions>("Plugins").EnabledById;
 
     public ModuleHost Start()
     {
