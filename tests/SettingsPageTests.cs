@@ -118,7 +118,8 @@ public sealed class SettingsPageTests
         Assert.Equal("Plugin.Recipe.alpha", page.SelectedRecipePlugin!.PluginId);
 
         host.Resolve<IndustryPackCfgService>().Save("General", new Dictionary<string, bool>(), "Plugin.Recipe.Beta");
-        Assert.Equal(("3C", "Plugin.Recipe.alpha"), (host.Saved().CurrentPackId, host.Saved().ActiveRecipePluginId));
+        IndustryPackOptions saved = host.Saved();
+        Assert.Equal(("3C", "Plugin.Recipe.alpha"), (saved.CurrentPackId, saved.ActiveRecipePluginId));
     }
 
     [Theory]
