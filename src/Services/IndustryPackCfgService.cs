@@ -64,7 +64,7 @@ public sealed class IndustryPackCfgService
             var primary = MachineIndustryDeclaration.TryResolvePrimaryPackId(decl.IndustryPackIds);
             if (!string.IsNullOrWhiteSpace(primary))
             {
-                options.CurrentPackId = primary!;
+                options.CurrentPackId = primary;
             }
 
             if (!string.IsNullOrWhiteSpace(decl.RequiredRecipePluginId))
@@ -119,7 +119,7 @@ public sealed class IndustryPackCfgService
             var primary = MachineIndustryDeclaration.TryResolvePrimaryPackId(decl.IndustryPackIds);
             if (!string.IsNullOrWhiteSpace(primary))
             {
-                normalizedPack = NormalizePack(primary!);
+                normalizedPack = NormalizePack(primary);
             }
 
             if (!string.IsNullOrWhiteSpace(decl.RequiredRecipePluginId))
@@ -206,7 +206,7 @@ public sealed class IndustryPackCfgService
 
         if (!string.IsNullOrEmpty(industryOptions.ActiveRecipePluginId))
         {
-            EnablePluginAndManagedDependencies(industryOptions.ActiveRecipePluginId!, pluginOptions);
+            EnablePluginAndManagedDependencies(industryOptions.ActiveRecipePluginId, pluginOptions);
         }
 
         edit.Definition.SetSection("Plugins", pluginOptions);

@@ -43,7 +43,7 @@ public sealed class IndustryPackService : IIndustryPackService
 
         string? deviceChoice = MachineIndustryDeclaration.TryResolvePrimaryPackId(deviceDeclaration.IndustryPackIds);
         _currentPackId = !string.IsNullOrWhiteSpace(deviceChoice)
-            ? Normalize(deviceChoice!)
+            ? Normalize(deviceChoice)
             : Normalize(systemOptions.CurrentPackId);
     }
 
