@@ -206,7 +206,7 @@ public sealed class IndustryPackCfgService
 
         if (!string.IsNullOrEmpty(industryOptions.ActiveRecipePluginId))
         {
-            EnablePluginAndManagedDependencies(industryOptions.ActiveRecipePluginId, pluginOptions);
+            EnablePluginAndDependencies(industryOptions.ActiveRecipePluginId, pluginOptions);
         }
 
         edit.Definition.SetSection("Plugins", pluginOptions);
@@ -220,7 +220,7 @@ public sealed class IndustryPackCfgService
     /// cycles and duplicate ids from looping. Dependencies are enabled even if they are not managed
     /// plugins.
     /// </summary>
-    private void EnablePluginAndManagedDependencies(string pluginId, BRAVANIA.Core.Cfg.Options.PluginEnablementOptions pluginOptions)
+    private void EnablePluginAndDependencies(string pluginId, BRAVANIA.Core.Cfg.Options.PluginEnablementOptions pluginOptions)
     {
         Queue<string> pending = new Queue<string>();
         HashSet<string> visited = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
