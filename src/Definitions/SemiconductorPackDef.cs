@@ -7,9 +7,6 @@ namespace Plugin.Platform.IndustryPack.Definitions;
 [Singleton<IIndustryPackDef>]
 public sealed class SemiconductorPackDef : IIndustryPackDef
 {
-    /// <summary>
-    /// Order 10 places this pack between General (0) and 3C (15).
-    /// </summary>
     public string PackId => "Semiconductor";
 
     public string NameKey => "IndustryPack.Semiconductor";
@@ -18,5 +15,8 @@ public sealed class SemiconductorPackDef : IIndustryPackDef
 
     public string Icon => "Chip";
 
+    /// <summary>
+    /// Order 10 places this pack between General (0) and 3C (15).
+    /// </summary>
     public int Order => 10;
 }
