@@ -38,9 +38,8 @@ public sealed class IndustryPackSelectionViewModel : ObservableObject, IDisposab
         _service = service;
         _configurationService = configurationService;
         _toast = toast;
-        var machineDeclaration = _configurationService.LoadMachineDeclaration();
         // The lock is read once at construction and never refreshed while this instance lives.
-        IsLockedByMachine = MachineIndustryDeclaration.IsDeclared(machineDeclaration);
+        IsLockedByMachine = MachineIndustryDeclaration.IsDeclared(_configurationService.LoadMachineDeclaration());
         var options = _configurationService.LoadOptions();
         Packs = new ObservableCollection<IndustryPackOptionViewModel>(
             service.Packs.Select(p => new IndustryPackOptionViewModel(p)));
