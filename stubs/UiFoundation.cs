@@ -42,12 +42,11 @@ namespace BRAVANIA.UI.Foundation.Mvvm
 
     public sealed class RelayCommand<T>(Action<T> execute) : ICommand
     {
-        public event EventHandler? CanExecuteChanged;
+        /// <summary>Always executable, so the state never changes.</summary>
+        public event EventHandler? CanExecuteChanged { add { } remove { } }
 
         public bool CanExecute(object? parameter) => true;
 
         public void Execute(object? parameter) => execute((T)parameter!);
-
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 }
